@@ -142,6 +142,7 @@ public class CS_Canon : MonoBehaviour
                 // lossForce and divided by mass; with mass 1 and loss 0.5, speed 20 becomes 10.
                 currentVelocity = Vector3.Reflect(direction, hitInfo.normal) / gameConfig.bulletMass * currentVelocity.magnitude * (1.0f - gameConfig.lossForce);
                 inicialPos = hitInfo.point;
+                hitPoint = hitInfo.point;
                 // Time restarts so the next arc is measured from the hit point with the reflected
                 // velocity.
                 time = 0;
