@@ -139,8 +139,8 @@ public class CS_Canon : MonoBehaviour
             if (Physics.Raycast(ray, out hitInfo, distance, layerMask))
             {
                 // New velocity keeps the old speed along the reflected direction, scaled by 1 -
-                // lossForce and divided by mass; with mass 1 and loss 0.5, speed 20 becomes 10.
-                currentVelocity = Vector3.Reflect(direction, hitInfo.normal) / gameConfig.bulletMass * currentVelocity.magnitude * (1.0f - gameConfig.lossForce);
+                // lossForce; with loss 0.5, speed 20 becomes 10.
+                currentVelocity = Vector3.Reflect(direction, hitInfo.normal) * currentVelocity.magnitude * (1.0f - gameConfig.lossForce);
                 inicialPos = hitInfo.point;
                 hitPoint = hitInfo.point;
                 // Time restarts so the next arc is measured from the hit point with the reflected
@@ -320,8 +320,7 @@ public class CS_Canon : MonoBehaviour
             if (Physics.Raycast(new Ray(p1, direction), out hitInfo, dist))
             {
                 debug_hitPoints.Add(hitInfo.point);
-                // Unlike the runtime path, this ignores mass and reflects the full velocity
-                // vector.
+                // Unlike the runtime path, this reflects the full velocity vector.
                 currentVelocity = Vector3.Reflect(currentVelocity, hitInfo.normal) * (1.0f - gameConfig.lossForce);
                 pos = hitInfo.point;
                 nReflec++;

@@ -57,6 +57,9 @@ public class CannonTests
         // A bounce keeps 1 - lossForce of the speed, so a higher loss ends the path sooner.
         Vector3[] lossy = Preview(new CannonScene("lossForce=0.9"));
         Assert.True(lossy[^1].z < path[^1].z);
+
+        // Speed is shootForce / bulletMass, after a bounce too: half of both draws the same path.
+        Assert.Equal(path, Preview(new CannonScene("shootForce=12.5", "bulletMass=0.5")));
     }
 
     [Fact]
