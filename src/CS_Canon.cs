@@ -320,7 +320,8 @@ public class CS_Canon : MonoBehaviour
             if (Physics.Raycast(new Ray(p1, direction), out hitInfo, dist))
             {
                 debug_hitPoints.Add(hitInfo.point);
-                // Unlike the runtime path, this reflects the full velocity vector.
+                // Unlike the runtime path, this ignores mass and reflects the full velocity
+                // vector.
                 currentVelocity = Vector3.Reflect(currentVelocity, hitInfo.normal) * (1.0f - gameConfig.lossForce);
                 pos = hitInfo.point;
                 nReflec++;
