@@ -311,8 +311,7 @@ public class CS_Canon : MonoBehaviour
         {
             Vector3 p1 = GetTrayectoryPoint(time, currentVelocity, pos, g);
             Vector3 p2 = GetTrayectoryPoint(time + res, currentVelocity, pos, g);
-            Vector3 diff = p2 - p1;
-            Vector3 direction = diff.normalized;
+            Vector3 direction = (p2 - p1).normalized;
             float dist = Vector3.Distance(p1, p2);
 
             Gizmos.DrawLine(p1, p1 + direction * dist);
